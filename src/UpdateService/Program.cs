@@ -14,15 +14,20 @@ namespace IxriTo
 {
     static class Program
     {
-        static void Main()
+        static void Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "--debug")
+            {
+                new UpdateService().DebugRun();
+                return;
+            }
             ServiceBase.Run(new ServiceBase[] { new UpdateService() });
         }
     }
 
     public class UpdateService : ServiceBase
     {
-        private const string ConfigPath = "C:\\ProgramData\\PelmenexUpdater\\apps.json";
+        private static readonly string ConfigPath = Path.Combine(Environment.GetEnvironmentVariable("ProgramData") ?? "C:\\ProgramData", "PelmenexUpdater", "apps.json");
 
         public UpdateService()
         {
@@ -96,7 +101,7 @@ namespace IxriTo
                 {
                     EventLog.WriteEntry(
                         ServiceName,
-                        "Config dosyası bulunamadı: C:\\ProgramData\\PelmenexUpdater\\apps.json",
+                        "Config dosyası bulunamadı: " + ConfigPath,
                         EventLogEntryType.Warning
                     );
                     return;
@@ -331,6 +336,8 @@ namespace IxriTo
             try
             {
                 if (app == null) return;
+                app.InstallDir = ResolvePath(app.InstallDir);
+                app.VersionFile = ResolvePath(app.VersionFile);
 
                 if (!Directory.Exists(app.InstallDir))
                 {
@@ -535,6 +542,7 @@ namespace IxriTo
 
         public void DebugRun()
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(ConfigPath));
             WriteDefaultConfig();
             CheckAllApps();
             Console.WriteLine("Updater çalıştı. Çıkmak için Enter.");
