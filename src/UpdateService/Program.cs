@@ -403,8 +403,8 @@ namespace IxriTo
                 DownloadFile(app.RemoteLauncher, newPath);
 
                 // ------------------------------------------------------------
-                // B) Optional SHA-256 verification (backwards compat when the
-                //    .version file does not carry a sha256= line).
+                // B) SHA-256 verification; the update is aborted when the
+                //    .version file does not carry a sha256= line.
                 // ------------------------------------------------------------
                 string expectedSha = ExtractSha256(remoteMeta);
                 if (!string.IsNullOrWhiteSpace(expectedSha))
@@ -423,8 +423,10 @@ namespace IxriTo
                 else
                 {
                     EventLog.WriteEntry(ServiceName,
-                        "Warning: no sha256 line in remote .version for " + app.Name + ". Legacy mode — hash check skipped.",
-                        EventLogEntryType.Warning);
+                        "No sha256 line in remote .version for " + app.Name + ". Abort update, doğrulanamayan binary silindi.",
+                        EventLogEntryType.Error);
+                    try { File.Delete(newPath); } catch { }
+                    return;
                 }
 
                 // ------------------------------------------------------------

@@ -76,16 +76,17 @@ namespace IxriTo.Tests
             Assert.Equal("2.0", File.ReadAllText(current.VersionFile));
             Assert.Equal("old launcher", Launcher(unseeded));
             Assert.Equal("version=3.0" + Environment.NewLine, File.ReadAllText(unseeded.VersionFile));
-            Assert.Equal("new launcher", Launcher(legacy));
-            Assert.Equal("2.0", File.ReadAllText(legacy.VersionFile));
-            Assert.Contains("no sha256 line in remote .version for Legacy", log);
+            Assert.Equal("old launcher", Launcher(legacy));
+            Assert.Equal("1.0", File.ReadAllText(legacy.VersionFile));
+            Assert.False(File.Exists(Path.Combine(legacy.InstallDir, "Legacy.exe.new")));
+            Assert.Contains("No sha256 line in remote .version for Legacy", log);
             Assert.Contains("InstallDir not found: " + gone.InstallDir, log);
         }
 
         [Fact]
         public void BlockedSwapKillsTheRunningLauncherAndRollsBack()
         {
-            var app = App("HeldLauncher", "1.0", "2.0");
+            var app = App("HeldLauncher", "1.0", "version=2.0\nsha256=" + Sha256("new launcher"));
             var launcherPath = Path.Combine(app.InstallDir, app.LocalLauncher);
             File.Delete(launcherPath);
             Directory.CreateDirectory(launcherPath);
