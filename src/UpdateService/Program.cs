@@ -449,10 +449,10 @@ namespace IxriTo
                     File.Move(newPath, localPath);
                     swapped = true;
                 }
-                catch (IOException rainException)
+                catch (IOException atomicSwapException)
                 {
                     EventLog.WriteEntry(ServiceName,
-                        "Atomic swap (deferred apply) failed for " + app.Name + ": " + rainException.Message + ". Falling back to kill+swap+relaunch.",
+                        "Atomic swap (deferred apply) failed for " + app.Name + ": " + atomicSwapException.Message + ". Falling back to kill+swap+relaunch.",
                         EventLogEntryType.Warning);
 
                     KillLauncherIfRunning(app.LocalLauncher, app.InstallDir);
