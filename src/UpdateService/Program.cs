@@ -456,7 +456,7 @@ namespace IxriTo
                         EventLogEntryType.Warning);
 
                     KillLauncherIfRunning(app.LocalLauncher, app.InstallDir);
-                    System.Threading.Thread.Sleep(500);  // give Windows a moment to drop the file handle
+                    Thread.Sleep(500);  // give Windows a moment to drop the file handle
 
                     try
                     {
